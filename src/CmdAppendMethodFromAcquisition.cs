@@ -1,4 +1,5 @@
 using Agilent.MassSpectrometry.CommandModel;
+using Model = Agilent.MassSpectrometry.CommandModel.Model;
 
 namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
 {

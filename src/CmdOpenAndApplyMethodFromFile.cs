@@ -5,6 +5,7 @@ using System.IO;
 
 using Agilent.MassSpectrometry.CommandModel;
 using Agilent.MassSpectrometry.CommandModel.Model;
+using CommandType = Agilent.MassSpectrometry.CommandModel.Model.CommandType;
 using Agilent.MassSpectrometry.DataAnalysis;
 using Agilent.MassSpectrometry.DataAnalysis.Quantitative.Analysis;
 

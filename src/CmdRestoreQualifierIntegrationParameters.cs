@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using Agilent.MassSpectrometry.CommandModel;
+using Model = Agilent.MassSpectrometry.CommandModel.Model;
 using Agilent.MassSpectrometry.WorkflowModel;
 
 namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative

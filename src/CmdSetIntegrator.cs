@@ -1,5 +1,6 @@
 using System;
 using Agilent.MassSpectrometry.CommandModel;
+using Model = Agilent.MassSpectrometry.CommandModel.Model;
 using Agilent.MassSpectrometry.WorkflowModel;
 
 namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Agilent.MassSpectrometry.CommandModel;
+using Model = Agilent.MassSpectrometry.CommandModel.Model;
 using Agilent.MassSpectrometry.DataAnalysis;
 using Agilent.MassSpectrometry.DataAnalysis.Quantitative;
 using Agilent.MassSpectrometry.WorkflowModel;

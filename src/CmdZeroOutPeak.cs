@@ -3,6 +3,7 @@ using System.Globalization;
 
 using Agilent.MassSpectrometry.CommandModel;
 using Agilent.MassSpectrometry.CommandModel.Model;
+using CommandType = Agilent.MassSpectrometry.CommandModel.Model.CommandType;
 using Agilent.MassSpectrometry.DataAnalysis;
 using Agilent.MassSpectrometry.DataAnalysis.Quantitative.Analysis;
 using System.Data;
