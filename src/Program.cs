@@ -159,10 +159,10 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
             if (value is bool)
                 return (bool)value ? "true" : "false";
             string text = value as string;
+            if (text == null && value is IEnumerable)
+                text = string.Join(",", ((IEnumerable)value).Cast<object>().Select(v => v as string ?? Format(v)));
             if (text != null)
                 return text.Length == 0 || text.Any(char.IsWhiteSpace) ? "\"" + text + "\"" : text;
-            if (value is IEnumerable)
-                return string.Join(",", ((IEnumerable)value).Cast<object>().Select(Format));
             return System.Convert.ToString(value, CultureInfo.InvariantCulture);
         }
     }
