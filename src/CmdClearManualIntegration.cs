@@ -98,7 +98,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
       catch (Exception)
       {
         // Falls back to the raw ids when the rows cannot be resolved.
-        actionString = String.Format(CultureInfo.CurrentUICulture, ActionStrings.CmdClearManualIntegrationUnknown, qualifierId, compoundRowId, compoundRowId.SampleId);
+        actionString = String.Format(CultureInfo.CurrentUICulture, ActionStrings.CmdClearManualIntegrationUnknown, qualifierId, compoundRowId.CompoundId, compoundRowId.SampleId);
       }
       return actionString;
     }

@@ -36,7 +36,7 @@ namespace QuantAppCmd.Tests
                 batch.AddSample("A.d", "Sample", null, "2026-01-01T10:00:00");
                 batch.AddSample("B.d", "Sample", null, "2026-01-01T11:00:00");
                 batch.AddSample("C.d", "Sample", null, "2026-01-01T12:00:00");
-                batch.AddMethod(1.0);
+                batch.AddMethod("", 1.0);
                 Assert.Equal(0, batch.Run("QuantImportSamplesFromWorklist A.d,B.d 0", "QuantOpenAndApplyMethodFromFile m.xml"));
                 BatchDataSet saved = batch.Saved();
                 Assert.Equal(new short[] { 1, 2 }, saved.TargetCompound.Current.Select(r => r.SampleID).OrderBy(s => s));
@@ -44,7 +44,7 @@ namespace QuantAppCmd.Tests
 
                 Assert.Equal(0, batch.Run("QuantImportSamplesFromWorklist C.d 0"));
                 QuantitationDataSet.TargetCompoundRow compound = batch.Saved().GetCompoundRow(0, 3, 0);
-                Assert.Equal("Analyte", compound.CompoundName);
+                Assert.Equal("Analyte 0", compound.CompoundName);
                 Assert.Single(compound.GetTargetQualifierRows());
             }
         }
@@ -68,7 +68,7 @@ namespace QuantAppCmd.Tests
             using (TestBatch batch = new TestBatch())
             {
                 batch.AddSample("A.d", "Sample", null, "2026-01-01T10:00:00");
-                batch.AddMethod(1.0);
+                batch.AddMethod("", 1.0);
                 Assert.Equal(0, batch.Run("QuantImportSamplesFromWorklist A.d 0", "QuantOpenAndApplyMethodFromFile m.xml"));
                 File.Move(batch.BatchPath, batch.PathOf("source.batch.xml"));
 
@@ -76,7 +76,7 @@ namespace QuantAppCmd.Tests
                 Assert.Contains("Import method from batch " + batch.PathOf("source.batch.xml"), batch.Output);
                 MethodDataSet temporary = new MethodDataSet();
                 temporary.ReadXml(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "QuantAppCmd", "TemporaryMethod.xml"));
-                Assert.Equal("Analyte", temporary.GetCompoundRow(-1, -1, 0).CompoundName);
+                Assert.Equal("Analyte 0", temporary.GetCompoundRow(-1, -1, 0).CompoundName);
                 Assert.NotNull(temporary.GetTargetQualifierRow(-1, -1, 0, 0));
             }
         }

@@ -57,16 +57,17 @@ namespace QuantAppCmd.Tests
         }
 
         /// <summary>
-        /// A method file with compound 0 "Analyte" (m/z 100 at rt) and its qualifier 0 (m/z 120).
+        /// A method file m.xml with compound i "Analyte i" (m/z 100 at the i-th retention time, the
+        /// General integrator and the extra elements) and its qualifier 0 (m/z 120).
         /// </summary>
-        public string AddMethod(double rt, string parameters = "General")
+        public string AddMethod(string extra, params double[] retentionTimes)
         {
-            WriteFile("m.xml", string.Format(CultureInfo.InvariantCulture,
-                "<QuantitationDataSet><TargetCompound><BatchID>-1</BatchID><SampleID>-1</SampleID><CompoundID>0</CompoundID>"
-                + "<CompoundName>Analyte</CompoundName><MZ>100</MZ><RetentionTime>{0}</RetentionTime><Integrator>General</Integrator>"
-                + "<IntegrationParameters>{1}</IntegrationParameters></TargetCompound>"
-                + "<TargetQualifier><BatchID>-1</BatchID><SampleID>-1</SampleID><CompoundID>0</CompoundID><QualifierID>0</QualifierID>"
-                + "<Transition>120</Transition><MZ>120</MZ><RelativeResponse>50</RelativeResponse></TargetQualifier></QuantitationDataSet>", rt, parameters));
+            string ids = "<BatchID>-1</BatchID><SampleID>-1</SampleID><CompoundID>{0}</CompoundID>";
+            WriteFile("m.xml", "<QuantitationDataSet>" + string.Concat(retentionTimes.Select((rt, i) => string.Format(CultureInfo.InvariantCulture,
+                "<TargetCompound>" + ids + "<CompoundName>Analyte {0}</CompoundName><MZ>100</MZ><RetentionTime>{1}</RetentionTime>"
+                + "<Integrator>General</Integrator>{2}</TargetCompound><TargetQualifier>" + ids + "<QualifierID>0</QualifierID>"
+                + "<Transition>120</Transition><MZ>120</MZ><RelativeResponse>50</RelativeResponse></TargetQualifier>", i, rt, extra)))
+                + "</QuantitationDataSet>");
             return PathOf("m.xml");
         }
 
