@@ -67,13 +67,15 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
                 t.GetCustomAttribute<CommandClassAttribute>() != null && t.GetCustomAttribute<CommandClassAttribute>().Name == name);
             if (type == null)
                 throw new ApplicationCommandException("unknown command '" + name + "'");
-            ConstructorInfo[] constructors = type.GetConstructors();
-            ConstructorInfo constructor = constructors.FirstOrDefault(c => c.IsDefined(typeof(CommandEntryAttribute)));
-            if (constructor == null && constructors.Count(c => c.GetParameters().Length == tokens.Count) == 1)
-                constructor = constructors.First(c => c.GetParameters().Length == tokens.Count);
-            if (constructor == null || constructor.GetParameters().Length != tokens.Count)
-                throw new ApplicationCommandException(string.Format(CultureInfo.InvariantCulture, "{0} takes {1} arguments, not {2}",
-                    name, string.Join(" or ", constructors.Select(c => c.GetParameters().Length - 1).Distinct()), tokens.Count - 1));
+            // The [CommandEntry] constructor, else the only public constructor whose parameter count fits.
+            ConstructorInfo[] constructors = type.GetConstructors().Where(c => c.IsDefined(typeof(CommandEntryAttribute))).ToArray();
+            if (constructors.Length == 0)
+                constructors = type.GetConstructors();
+            ConstructorInfo[] fitting = constructors.Where(c => c.GetParameters().Length == tokens.Count).ToArray();
+            if (fitting.Length != 1)
+                throw new ApplicationCommandException(string.Format(CultureInfo.InvariantCulture, "{0}: {1} arguments given, {2} expected",
+                    name, tokens.Count - 1, string.Join(" or ", constructors.Select(c => c.GetParameters().Length - 1).Distinct())));
+            ConstructorInfo constructor = fitting[0];
             ParameterInfo[] parameters = constructor.GetParameters();
             object[] values = new object[parameters.Length];
             values[0] = context;

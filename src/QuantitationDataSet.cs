@@ -336,7 +336,6 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
             public string IntegrationParameters { get { return Get<string>("IntegrationParameters"); } set { Set("IntegrationParameters", value); } }
             public bool IntegrationParametersModified { get { return Get<bool>("IntegrationParametersModified"); } set { Set("IntegrationParametersModified", value); } }
             public bool IsTransitionNull() { return IsNull("Transition"); }
-            public bool IsRelativeResponseNull() { return IsNull("RelativeResponse"); }
             public bool IsIntegrationParametersNull() { return IsNull("IntegrationParameters"); }
             public bool IsIntegrationParametersModifiedNull() { return IsNull("IntegrationParametersModified"); }
 
@@ -355,7 +354,6 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
             public double Height { get { return Get<double>("Height"); } set { Set("Height", value); } }
             public bool ManuallyIntegrated { get { return Get<bool>("ManuallyIntegrated"); } set { Set("ManuallyIntegrated", value); } }
             public double CalculatedConcentration { get { return Get<double>("CalculatedConcentration"); } set { Set("CalculatedConcentration", value); } }
-            public bool IsManuallyIntegratedNull() { return IsNull("ManuallyIntegrated"); }
             public bool IsCalculatedConcentrationNull() { return IsNull("CalculatedConcentration"); }
         }
 
@@ -369,7 +367,6 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
             public double QualifierResponseRatio { get { return Get<double>("QualifierResponseRatio"); } set { Set("QualifierResponseRatio", value); } }
             public bool ManuallyIntegrated { get { return Get<bool>("ManuallyIntegrated"); } set { Set("ManuallyIntegrated", value); } }
             public bool IsQualifierResponseRatioNull() { return IsNull("QualifierResponseRatio"); }
-            public bool IsManuallyIntegratedNull() { return IsNull("ManuallyIntegrated"); }
         }
 
         public sealed class CalibrationRow : QuantitationRow

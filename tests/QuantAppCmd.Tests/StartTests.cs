@@ -45,7 +45,7 @@ namespace QuantAppCmd.Tests
             {
                 batch.WriteFile("my.batch.xml", HandMadeBatch);
                 Assert.Equal(1, batch.Run("NoSuchCommand", "QuantCloseBatchTable 0 1", "QuantIntegrate 0 x 1", "QuantStartMethodEditing"));
-                Assert.Equal("error: unknown command 'NoSuchCommand'\nerror: QuantCloseBatchTable takes 0 or 1 arguments, not 2\n"
+                Assert.Equal("error: unknown command 'NoSuchCommand'\nerror: QuantCloseBatchTable: 2 arguments given, 1 expected\n"
                     + "error: 'x' is not a Int16\n", batch.Error.Replace("\r", ""));
                 Assert.StartsWith("QuantStartMethodEditing", batch.Output);
             }
