@@ -164,7 +164,7 @@ namespace QuantAppCmd.Tests
         {
             using (TestBatch batch = new TestBatch())
             {
-                Prepare(batch, "", 1.0, 1.7, 3.5);
+                Prepare(batch, "<RetentionTimeWindow>1</RetentionTimeWindow>", 1.0, 1.7, 3.5);
                 Assert.Equal(0, batch.Run("QuantIntegrate 0 1 -1"));
                 BatchDataSet saved = batch.Saved();
                 Assert.Equal(1.0, Peak(saved, 1, 0).RetentionTime, 6);
