@@ -12,8 +12,8 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
 {
     /// <summary>
     /// The start: "QuantAppCmd BATCHFILE" reads commands from standard input, one a line
-    /// ("CommandClassName arg arg ..."), runs each on the batch and writes the batch back at the end
-    /// unless it was closed.
+    /// ("CommandClassName arg arg ..."), runs each on the batch and writes the batch back after each
+    /// line unless it was closed, so that commands reading the batch file see what the data set holds.
     /// </summary>
     public static class Program
     {
@@ -50,10 +50,10 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
                         message.Append(": " + inner.Message);
                     error.WriteLine(message);
                 }
+                // A closed batch has no rows left in the data set, and its file stays as it was.
+                if (context.BatchDataSet.Batch.Current.Any(r => r.BatchID == batchFile.BatchId))
+                    context.BatchDataSet.WriteXml(batchFile.BatchFilePath);
             }
-            // A closed batch has no rows left in the data set, and its file stays as it was.
-            if (context.BatchDataSet.Batch.Current.Any(r => r.BatchID == batchFile.BatchId))
-                context.BatchDataSet.WriteXml(batchFile.BatchFilePath);
             return exitCode;
         }
 

@@ -50,6 +50,21 @@ namespace QuantAppCmd.Tests
         }
 
         [Fact]
+        public void ASampleImportedAfterApplyingAnotherMethodInTheSameRunGetsThatMethod()
+        {
+            using (TestBatch batch = new TestBatch())
+            {
+                batch.AddSample("A.d", "Sample", null, "2026-01-01T10:00:00");
+                batch.AddSample("B.d", "Sample", null, "2026-01-01T11:00:00");
+                batch.AddMethod("", 1.0);
+                Assert.Equal(0, batch.Run("QuantImportSamplesFromWorklist A.d 0", "QuantOpenAndApplyMethodFromFile m.xml"));
+                batch.AddMethod("", 1.0, 2.0);
+                Assert.Equal(0, batch.Run("QuantStartMethodEditing", "QuantOpenAndApplyMethodFromFile m.xml", "QuantImportSamplesFromWorklist B.d 0"));
+                Assert.Equal(2, batch.Saved().TargetCompound.Current.Count(r => r.SampleID == 2));
+            }
+        }
+
+        [Fact]
         public void AMissingMethodFileFailsAndLeavesTheSamplesAsTheyWere()
         {
             using (TestBatch batch = new TestBatch())

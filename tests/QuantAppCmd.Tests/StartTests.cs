@@ -16,8 +16,8 @@ namespace QuantAppCmd.Tests
             using (TestBatch batch = new TestBatch())
             {
                 batch.WriteFile("my.batch.xml", HandMadeBatch);
-                Assert.Equal(0, batch.Run("QuantStartMethodEditing", "# a comment", "", "QuantCloseBatchTable 0"));
-                Assert.Equal("QuantStartMethodEditing\n    Start method editing\nQuantCloseBatchTable 0\n    Close batch " + batch.BatchPath + "\n",
+                Assert.Equal(0, batch.Run("QuantCloseBatchTable 0", "# a comment", "", "QuantStartMethodEditing"));
+                Assert.Equal("QuantCloseBatchTable 0\n    Close batch " + batch.BatchPath + "\nQuantStartMethodEditing\n    Start method editing\n",
                     batch.Output.Replace("\r", ""));
                 Assert.Equal(HandMadeBatch, File.ReadAllText(batch.BatchPath));
             }
