@@ -103,11 +103,10 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
 
         public override object Do()
         {
-            // Always do this.
-            this.cmdSetIntegrationParamsModified.Do();
-
             if (foundMethodCompound)
             {
+                // Marked unmodified only when there are unmodified parameters to restore.
+                this.cmdSetIntegrationParamsModified.Do();
                 // If we found an unmodified integration method compound, 
                 // restore the current compound from the method copy.
                 this.cmdSetIntegrator.Do();

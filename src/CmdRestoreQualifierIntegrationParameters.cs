@@ -69,10 +69,10 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
 
         public override object Do()
         {
-            // Always do the mark-unmodified command
-            this.cmdSetIntegrationParamsModified.Do();
             if (foundMethodQualifier)
             {
+                // Marked unmodified only when there are unmodified parameters to restore.
+                this.cmdSetIntegrationParamsModified.Do();
                 // If we found an unmodified integration method qualifier, 
                 // restore the current qualifier from the method.
                 this.cmdSetIntegrationParams.Do();

@@ -111,7 +111,7 @@ namespace QuantAppCmd.Tests
         }
 
         [Fact]
-        public void RestoringFailsWithItsOwnMessageWhenEverySampleIsModified()
+        public void RestoringFailsWithItsOwnMessageAndLeavesTheFlagsWhenEverySampleIsModified()
         {
             using (TestBatch batch = Prepare())
             {
@@ -121,6 +121,10 @@ namespace QuantAppCmd.Tests
                 Assert.Equal("error: Failed to find unmodified integration method for compound 'Analyte 0'. Aborting command.\n"
                     + "error: Failed to find unmodified integration method for qualifier '120' for compound 'Analyte 0'. Aborting command.\n",
                     batch.Error.Replace("\r", ""));
+                // A failed restore leaves the custom parameters marked modified.
+                BatchDataSet saved = batch.Saved();
+                Assert.True(saved.GetCompoundRow(0, 1, 0).IntegrationParametersModified);
+                Assert.True(saved.GetTargetQualifierRow(0, 1, 0, 0).IntegrationParametersModified);
             }
         }
     }
