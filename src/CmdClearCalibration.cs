@@ -51,31 +51,35 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
     public override object Do()
     {
       OutlierDetector detector = OutlierDetector.GetInstance(Context.BatchDataSet);
-      // Outlier updates stay off while calibration is removed and are switched back on at the end.
-      // An exception before that point leaves them off.
+      // Outlier updates stay off while calibration is removed and are switched back on at the end,
+      // failed or not.
       detector.DisableAutoUpdates();
-
-      // The batch is marked dirty before anything changes, so a partial clear is still seen as
-      // unsaved.
-      Context.SetBatchDirty(this.batchId, true);
-      Context.PrepareForQuantitation(this.batchId);
-
-      BatchAnalysisContext.ValidateActiveBatch(this.batchId);
-      if (compoundIds == null)
+      try
       {
-        BatchAnalysisContext.CurrentBatch.ClearCalibration();
-        Context.EndOfBatchQuantitation(this.batchId);
-        // Only a whole-batch clear marks the batch cleared. A per-compound clear leaves other
-        // calibrations in place.
-        Context.SetBatchCleared(this.batchId);
-      }
-      else
-      {
-        BatchAnalysisContext.CurrentBatch.ClearCalibration(compoundIds);
-        Context.EndOfBatchQuantitation(this.batchId);
-      }
+        // The batch is marked dirty before anything changes, so a partial clear is still seen as
+        // unsaved.
+        Context.SetBatchDirty(this.batchId, true);
+        Context.PrepareForQuantitation(this.batchId);
 
-      OutlierDetector.GetInstance(Context.BatchDataSet).EnableAutoUpdates();
+        BatchAnalysisContext.ValidateActiveBatch(this.batchId);
+        if (compoundIds == null)
+        {
+          BatchAnalysisContext.CurrentBatch.ClearCalibration();
+          Context.EndOfBatchQuantitation(this.batchId);
+          // Only a whole-batch clear marks the batch cleared. A per-compound clear leaves other
+          // calibrations in place.
+          Context.SetBatchCleared(this.batchId);
+        }
+        else
+        {
+          BatchAnalysisContext.CurrentBatch.ClearCalibration(compoundIds);
+          Context.EndOfBatchQuantitation(this.batchId);
+        }
+      }
+      finally
+      {
+        OutlierDetector.GetInstance(Context.BatchDataSet).EnableAutoUpdates();
+      }
 
       return null;
     }

@@ -48,22 +48,29 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
     {
       OutlierDetector detector = OutlierDetector.GetInstance(Context.BatchDataSet);
       detector.DisableAutoUpdates();
-
-      // Marked dirty before clearing, so a failure midway still leaves the batch flagged unsaved.
-      Context.SetBatchDirty(this.batchId, true);
-
-      // Results are cleared in the data set first, then in the open batch.
-      Context.BatchDataSet.ClearResults(this.batchId);
-
-      BatchAnalysisContext.ValidateActiveBatch(this.batchId);
-      Batch batch = BatchAnalysisContext.CurrentBatch;
-      batch.ClearResults();
-      // Calibration is cleared only on request. The one-argument constructor leaves it in place.
-      if (this.clearCalibration)
+      try
       {
-        batch.ClearCalibration();
+        // Marked dirty before clearing, so a failure midway still leaves the batch flagged unsaved.
+        Context.SetBatchDirty(this.batchId, true);
+
+        // Results are cleared in the data set first, then in the open batch.
+        Context.BatchDataSet.ClearResults(this.batchId);
+
+        BatchAnalysisContext.ValidateActiveBatch(this.batchId);
+        Batch batch = BatchAnalysisContext.CurrentBatch;
+        batch.ClearResults();
+        // Calibration is cleared only on request. The one-argument constructor leaves it in place.
+        if (this.clearCalibration)
+        {
+          batch.ClearCalibration();
+        }
+        Context.SetBatchCleared(this.batchId);
       }
-      Context.SetBatchCleared(this.batchId);
+      finally
+      {
+        // The default is for outlier updates to be enabled, failed or not.
+        detector.EnableAutoUpdates();
+      }
       
       return null;
     }

@@ -55,7 +55,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
 			if (batchDataSet == null) return;
 
 			// Column events and outlier updates are turned off while every sample is rewritten,
-			// and turned back on after the finally; if the work throws, outlier updates stay off.
+			// and turned back on in the finally.
 			batchDataSet.ColumnEventsDisabled = true;
 			OutlierDetector outlierDetector = OutlierDetector.GetInstance(batchDataSet);
 			outlierDetector.DisableAutoUpdates();
@@ -94,10 +94,10 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
                 {
                     MethodSetupSession.GetInstance(context).EndMethodSetup(true);
                 }
+				outlierDetector.EnableAutoUpdates();
 			}
 			// Not reached if the import throws, so the batch remains closed in that case.
 			BatchAnalysisContext.OpenBatch(context, batchId);
-			outlierDetector.EnableAutoUpdates();
 		}
 
 		public override object[] GetParameters()
