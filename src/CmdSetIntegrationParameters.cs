@@ -103,18 +103,12 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
         /// <returns>null</returns>
         public override object Do()
         {
-            try
+            this.cmdSetIntegrationParams.Do();
+            // Not reached when writing the parameter string throws, so the flag follows the
+            // parameters.
+            if (this.cmdSetIntegrationParamsModified != null)
             {
-                this.cmdSetIntegrationParams.Do();
-            }
-            finally
-            {
-                // Runs from finally, so the modified flag is still set when writing the parameter
-                // string throws; that exception then propagates.
-                if (this.cmdSetIntegrationParamsModified != null)
-                {
-                    this.cmdSetIntegrationParamsModified.Do();
-                }
+                this.cmdSetIntegrationParamsModified.Do();
             }
             return null;
         }
