@@ -85,8 +85,6 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
             string str = null;
             string samplesToGetPeaksFrom = null;
 
-			// When both flags are false the text still names QCs; the description does not check
-			// that useQCs is set.
 			if (useCals)
 			{
 				if (useQCs)
@@ -98,9 +96,13 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
 					samplesToGetPeaksFrom = ActionStrings.AverageSampleSelection_Cal;
 				}
 			}
-			else
+			else if (useQCs)
 			{
 				samplesToGetPeaksFrom = ActionStrings.AverageSampleSelection_QC;
+			}
+			else
+			{
+				samplesToGetPeaksFrom = ActionStrings.AverageSampleSelection_None;
 			}
 
 			
