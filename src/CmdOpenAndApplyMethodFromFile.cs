@@ -84,8 +84,8 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
 			}
 			finally
 			{
-				// Runs even on failure, so the data set accepts partial changes and the setup
-				// session is closed either way.
+				// Runs even on failure, so the data set accepts partial changes, the setup session is
+				// closed and the batch reopened either way.
 				batchDataSet.AcceptChanges();
 				batchDataSet.ColumnEventsDisabled = false;
 				context.OnLargeDataSetChangeEnd(EventArgs.Empty);
@@ -94,10 +94,9 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
                 {
                     MethodSetupSession.GetInstance(context).EndMethodSetup(true);
                 }
+				BatchAnalysisContext.OpenBatch(context, batchId);
 				outlierDetector.EnableAutoUpdates();
 			}
-			// Not reached if the import throws, so the batch remains closed in that case.
-			BatchAnalysisContext.OpenBatch(context, batchId);
 		}
 
 		public override object[] GetParameters()
