@@ -33,7 +33,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
 		public override object Do()
 		{
 			// Assumes method setup is already active; the session is not checked for null.
-			MethodSetupSession.GetInstance((AppCommandContext)Context).AppendMethodFromScanData(sampleDirPath, libraryName);
+			MethodSetupSession.GetInstance(Context).AppendMethodFromScanData(sampleDirPath, libraryName);
 			return null;
 		}
 		public override object[] GetParameters()

@@ -62,8 +62,8 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
 
         public override object Do()
         {
-            MethodSetupSession setupSession = MethodSetupSession.GetInstance((AppCommandContext)Context);
-            setupSession.CompoundSetup.AverageQualifierRatios((BatchDataSet)Context.BatchDataSet, batchId, compoundId, qualifierId, useCals, useQCs);
+            MethodSetupSession setupSession = MethodSetupSession.GetInstance(Context);
+            setupSession.CompoundSetup.AverageQualifierRatios(Context.BatchDataSet, batchId, compoundId, qualifierId, useCals, useQCs);
             return null;
         }
 
@@ -120,13 +120,13 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
                         // Unlike the other commands, this uses the typed Find method, which
                         // returns null when the row is missing; the null then throws on
                         // GetCompoundName and reaches the catch below.
-                        QuantitationDataSet.TargetCompoundRow compoundRow = ((QuantitationDataSet)Context.MethodDataSet).TargetCompound.FindByBatchIDSampleIDCompoundID(-1, -1, compoundId);
+                        QuantitationDataSet.TargetCompoundRow compoundRow = Context.MethodDataSet.TargetCompound.FindByBatchIDSampleIDCompoundID(-1, -1, compoundId);
                         string compoundName = compoundRow.GetCompoundName();
                         str = String.Format(CultureInfo.CurrentUICulture, ActionStrings.CmdAverageQualifierRatiosForCompound, compoundName, samplesToGetPeaksFrom);
                     }
                     else
                     {
-                        QuantitationDataSet.TargetQualifierRow qualifierRow = ((QuantitationDataSet)Context.MethodDataSet).TargetQualifier.FindByBatchIDSampleIDCompoundIDQualifierID(-1, -1, compoundId, qualifierId);
+                        QuantitationDataSet.TargetQualifierRow qualifierRow = Context.MethodDataSet.TargetQualifier.FindByBatchIDSampleIDCompoundIDQualifierID(-1, -1, compoundId, qualifierId);
                         string transition = qualifierRow.IsTransitionNull() ? string.Empty : qualifierRow.Transition;
                         string compoundName = qualifierRow.TargetCompoundRowParent.GetCompoundName();
                         str = String.Format(CultureInfo.CurrentUICulture, ActionStrings.CmdAverageQualifierRatios, transition, compoundName, samplesToGetPeaksFrom);

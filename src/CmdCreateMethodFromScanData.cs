@@ -42,7 +42,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
 		{
 			// Assumes method setup is already active; unlike the manual integration command, there
 			// is no null check on the session here.
-			MethodSetupSession.GetInstance((AppCommandContext)Context).CreateMethodFromScanData(sampleDirPath, libraryName);
+			MethodSetupSession.GetInstance(Context).CreateMethodFromScanData(sampleDirPath, libraryName);
 			return null;
 		}
 		public override object[] GetParameters()

@@ -1,11 +1,9 @@
 using System;
-using System.Data;
 using System.Globalization;
 using System.IO;
 
 using Agilent.MassSpectrometry.CommandModel;
 using Agilent.MassSpectrometry.CommandModel.Model;
-using CommandType = Agilent.MassSpectrometry.CommandModel.Model.CommandType;
 using Agilent.MassSpectrometry.DataAnalysis;
 using Agilent.MassSpectrometry.DataAnalysis.Quantitative.Analysis;
 
@@ -70,9 +68,8 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
 
 				setupSession.PrepareToImportMethodFromFile();
 				context.MethodDataSet.ImportFromFile(methodFilePath);
-                foreach (DataRow row in batchDataSet.Batch.Select())
+                foreach (QuantitationDataSet.BatchRow batchRow in batchDataSet.Batch.Select())
                 {
-                    QuantitationDataSet.BatchRow batchRow = (QuantitationDataSet.BatchRow)row;
                     if (batchId == -1)
                     {
                         // Remembers the first batch row's id when none was given, for reopening

@@ -177,7 +177,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
 			string label = null;
 			// Rows in the method data set are addressed with batch and sample ids of -1; only the
 			// compound id identifies the row.
-			QuantitationDataSet.TargetCompoundRow compoundRow = (this.Context.MethodDataSet).GetCompoundRow(-1, -1, qualifierRowId.CompoundId);
+			QuantitationDataSet.TargetCompoundRow compoundRow = this.Context.MethodDataSet.GetCompoundRow(-1, -1, qualifierRowId.CompoundId);
 			string compoundName = compoundRow.GetCompoundName();
 			if (!commandDone)
 			{

@@ -43,11 +43,11 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
         {
             // The flag command is only ever created together with the integrator command, so it is
             // disposed inside the same check.
-            if (disposing && (!(this.cmdSetIntegrator == null)))
+            if (disposing && (this.cmdSetIntegrator != null))
             {
                 this.cmdSetIntegrator.Dispose();
                 this.cmdSetIntegrator = null;
-                if (!(this.cmdSetIntegrationParamsModified == null))
+                if (this.cmdSetIntegrationParamsModified != null)
                 {
                     this.cmdSetIntegrationParamsModified.Dispose();
                     this.cmdSetIntegrationParamsModified = null;

@@ -98,7 +98,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
 		{
 			string label = null;
             // Method rows use -1 for batch and sample ids.
-            QuantitationDataSet.TargetCompoundRow compoundRow = (this.Context.MethodDataSet).GetCompoundRow(-1, -1, this.compoundId);
+            QuantitationDataSet.TargetCompoundRow compoundRow = this.Context.MethodDataSet.GetCompoundRow(-1, -1, this.compoundId);
             string compoundName = compoundRow.GetCompoundName();
 
             if (!this.commandDone)

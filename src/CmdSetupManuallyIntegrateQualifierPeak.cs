@@ -59,7 +59,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
 			// command as having run.
 			try
 			{
-				MethodSetupSession setupSession = MethodSetupSession.GetInstance((AppCommandContext)Context);
+				MethodSetupSession setupSession = MethodSetupSession.GetInstance(Context);
 				// Manual integration is only possible while method setup is active, so this fails
 				// with a command exception rather than a null dereference.
 				if (setupSession == null) throw new ApplicationCommandException("Method setup not active");
@@ -101,7 +101,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
 
             // The method data set stores its rows with batch and sample id -1, which is why both
             // are passed as -1 here.
-            QuantitationDataSet.TargetQualifierRow targetQualifierRow = ((QuantitationDataSet)Context.MethodDataSet).GetTargetQualifierRow(-1, -1, compoundId, qualifierId);
+            QuantitationDataSet.TargetQualifierRow targetQualifierRow = Context.MethodDataSet.GetTargetQualifierRow(-1, -1, compoundId, qualifierId);
             QuantitationDataSet.TargetCompoundRow targetCompoundRow = targetQualifierRow.TargetCompoundRowParent;
 
             string compoundName = targetCompoundRow.GetCompoundName();
@@ -128,7 +128,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
 			
             try
             {
-                QualifierData qualifierData = MethodSetupSession.GetInstance((AppCommandContext)Context).CompoundSetup.GetQualifierData(compoundId, qualifierId);
+                QualifierData qualifierData = MethodSetupSession.GetInstance(Context).CompoundSetup.GetQualifierData(compoundId, qualifierId);
                 if (qualifierData.SelectedPeak != null)
                 {
                     bool quantitateByHeightIsNull = targetCompoundRow.IsQuantitateByHeightNull();
@@ -136,7 +136,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
                     // unless height is set explicitly.
                     bool quantitateByHeight = !quantitateByHeightIsNull && targetCompoundRow.QuantitateByHeight;
 
-                    string selectedPeakValueString = !quantitateByHeightIsNull && quantitateByHeight == true ?
+                    string selectedPeakValueString = quantitateByHeight ?
                                     qualifierData.SelectedPeak.Height.ToString(formatStringAreaOrHeight, CultureInfo.CurrentUICulture) :
                                     qualifierData.SelectedPeak.Area.ToString(formatStringAreaOrHeight, CultureInfo.CurrentUICulture);
 
@@ -149,7 +149,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
                     }
                     else if (peaksInRange.Count == 1)
                     {
-                        string previousPeakValueString = !quantitateByHeightIsNull && quantitateByHeight == true ?
+                        string previousPeakValueString = quantitateByHeight ?
                                 peaksInRange[0].Height.ToString(formatStringAreaOrHeight, CultureInfo.CurrentUICulture) :
                                 peaksInRange[0].Area.ToString(formatStringAreaOrHeight, CultureInfo.CurrentUICulture);
 
@@ -187,7 +187,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
             // counted.
             QualifierData qualifierData = setupSession.CompoundSetup.GetQualifierData(compoundId, qualifierId);
             peaksInRange = PeakUtil.GetPeaksInRange(qualifierData.PeakList, xStart, xEnd);
-            previousResponseExists =  qualifierData.SelectedPeak == null ? false : true;
+            previousResponseExists =  qualifierData.SelectedPeak != null;
            
         }
         #endregion  VersionFour new functions

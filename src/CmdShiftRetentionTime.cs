@@ -36,7 +36,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
 
         public override object Do()
         {
-            MethodSetupSession setupSession = MethodSetupSession.GetInstance((AppCommandContext)Context);
+            MethodSetupSession setupSession = MethodSetupSession.GetInstance(Context);
             // Shift and scale go to the session unchanged; the shown code does no checking of
             // their range.
             setupSession.CompoundSetup.ShiftRetentionTime(compoundId, shift, scale);
@@ -58,7 +58,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
             {
                 try
                 {
-                    QuantitationDataSet.TargetCompoundRow compoundRow = ((QuantitationDataSet)Context.MethodDataSet).GetCompoundRow(-1, -1, compoundId);
+                    QuantitationDataSet.TargetCompoundRow compoundRow = Context.MethodDataSet.GetCompoundRow(-1, -1, compoundId);
                     // Reads CompoundName directly rather than calling GetCompoundName as the other
                     // commands do; a null name throws here and takes the fallback.
                     str = String.Format(CultureInfo.CurrentUICulture, ActionStrings.CmdShiftRetentionTime, compoundRow.CompoundName, scale, shift);

@@ -27,7 +27,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
 		}
 		public override object Do()
 		{
-			MethodSetupSession.StartMethodSetup((AppCommandContext)Context);
+			MethodSetupSession.StartMethodSetup(Context);
 			return null;
 		}
 		public override object[] GetParameters()

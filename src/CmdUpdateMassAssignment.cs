@@ -39,7 +39,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
 		
 		public override object Do()
 		{
-			MethodSetupSession setupSession = MethodSetupSession.GetInstance((AppCommandContext)Context);
+			MethodSetupSession setupSession = MethodSetupSession.GetInstance(Context);
 			// Only the compound id is passed on; batch and sample ids serve only for replay.
 			setupSession.CompoundSetup.UpdateMassAssignment(compoundRowId.CompoundId);
 			return null;
@@ -69,7 +69,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
                 try
                 {
                     // The name always comes from the method rows, with batch and sample -1.
-                    QuantitationDataSet.TargetCompoundRow compoundRow = ((QuantitationDataSet)Context.MethodDataSet).GetCompoundRow(-1, -1, compoundRowId.CompoundId);
+                    QuantitationDataSet.TargetCompoundRow compoundRow = Context.MethodDataSet.GetCompoundRow(-1, -1, compoundRowId.CompoundId);
                     string compoundName = compoundRow.GetCompoundName();
                     str = String.Format(CultureInfo.CurrentUICulture, ActionStrings.CmdUpdateMassAssignment, compoundName);
                 }

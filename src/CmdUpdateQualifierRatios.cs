@@ -51,7 +51,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
 
         public override object Do()
         {
-            MethodSetupSession setupSession = MethodSetupSession.GetInstance((AppCommandContext)Context);
+            MethodSetupSession setupSession = MethodSetupSession.GetInstance(Context);
             // Only compound and qualifier ids are passed on; the batch and sample ids are kept
             // just so GetParameters can replay the command.
             setupSession.CompoundSetup.UpdateQualifierRatios(qualifierRowId.CompoundId, qualifierRowId.QualifierId);
@@ -86,7 +86,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
                 {
                     if (-1 == qualifierRowId.QualifierId)
                     {
-                        QuantitationDataSet.TargetCompoundRow compoundRow = ((QuantitationDataSet)Context.MethodDataSet).GetCompoundRow(-1, -1, qualifierRowId.CompoundId);
+                        QuantitationDataSet.TargetCompoundRow compoundRow = Context.MethodDataSet.GetCompoundRow(-1, -1, qualifierRowId.CompoundId);
                         string compoundName = compoundRow.GetCompoundName();
                         str = String.Format(CultureInfo.CurrentUICulture, ActionStrings.CmdUpdateQualifierRatiosForCompound, compoundName);
                     }

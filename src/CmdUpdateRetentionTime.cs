@@ -35,7 +35,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
 
 		public override object Do()
 		{
-			MethodSetupSession setupSession = MethodSetupSession.GetInstance((AppCommandContext)Context);
+			MethodSetupSession setupSession = MethodSetupSession.GetInstance(Context);
 			// Only the compound id reaches the session; batch and sample ids are kept just for
 			// replay through GetParameters.
 			setupSession.CompoundSetup.UpdateRetentionTime(compoundRowId.CompoundId);
@@ -66,7 +66,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
                 {
                     // Looks the name up in the method data set with batch and sample -1, whatever
                     // batch and sample ids the command holds.
-                    QuantitationDataSet.TargetCompoundRow compoundRow = ((QuantitationDataSet)Context.MethodDataSet).GetCompoundRow(-1, -1, compoundRowId.CompoundId);
+                    QuantitationDataSet.TargetCompoundRow compoundRow = Context.MethodDataSet.GetCompoundRow(-1, -1, compoundRowId.CompoundId);
                     string compoundName = compoundRow.GetCompoundName();
                     str = String.Format(CultureInfo.CurrentUICulture, ActionStrings.CmdUpdateRetentionTime, compoundName);
                 }

@@ -3,10 +3,8 @@ using System.Globalization;
 
 using Agilent.MassSpectrometry.CommandModel;
 using Agilent.MassSpectrometry.CommandModel.Model;
-using CommandType = Agilent.MassSpectrometry.CommandModel.Model.CommandType;
 using Agilent.MassSpectrometry.DataAnalysis;
 using Agilent.MassSpectrometry.DataAnalysis.Quantitative.Analysis;
-using System.Data;
 
 namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
 {
