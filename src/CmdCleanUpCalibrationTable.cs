@@ -63,7 +63,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
       try
       {
         MethodDataSet methodDataSet = this.Context.MethodDataSet;
-        // The -1 arguments are passed as they stand to look up the compound by id alone.
+        // Method rows carry batch and sample id -1, so the compound id alone finds the row.
         QuantitationDataSet.TargetCompoundRow compound = methodDataSet.GetCompoundRow(-1,-1,compoundId);
         string compoundName = compound.GetCompoundName();
         actionString = string.Format(CultureInfo.CurrentUICulture, ActionStrings.CmdCleanUpCalibrationTable, compoundName);

@@ -126,7 +126,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
       // command here.
       batch.CheckSampleTypeForAnalysis(sampleId);
       Sample sample = BatchAnalysisContext.CurrentBatch.GetSample(sampleId);
-      // The true argument is passed through as it stands.
+      // True: the sample is quantitated after it is integrated.
       sample.Integrate(true);
 
       Context.EndOfBatchQuantitation(batchId);

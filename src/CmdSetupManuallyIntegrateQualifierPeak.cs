@@ -88,7 +88,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
             };
         }
 
-        #region Get Action String [NOT TESTED]
+        #region Get Action String
         /// <summary>
         /// the GetActionString function is to return the action performed.
         /// </summary>
@@ -175,7 +175,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
             return actionString;
         }
         #endregion Get Action String
-        #region VersionFour new functions
+        #region Private Methods
         ///
         /// Before the manual integration is carried out, the peaks lying in the
         /// integration range and whether a peak was already selected are stored,
@@ -190,6 +190,6 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
             previousResponseExists =  qualifierData.SelectedPeak != null;
            
         }
-        #endregion  VersionFour new functions
+        #endregion Private Methods
     }
 }

@@ -37,8 +37,8 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
         public override object Do()
         {
             MethodSetupSession setupSession = MethodSetupSession.GetInstance(Context);
-            // Shift and scale go to the session unchanged; the shown code does no checking of
-            // their range.
+            // Shift and scale go to the session unchanged; this command does not check their
+            // range.
             setupSession.CompoundSetup.ShiftRetentionTime(compoundId, shift, scale);
             return null;
         }
