@@ -80,14 +80,14 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
     /// </summary>
     public override string GetActionString()
     {
-      string compoundIdsString = null;
+      string actionString = null;
       if (compoundIds == null)
-        compoundIdsString = ActionStrings.CmdCalibrateBatch;
+        actionString = ActionStrings.CmdCalibrateBatch;
       else
       {
         StringBuilder sb;
         string delimiter;
-        string compoundName = String.Empty;   // default is an emtpy compound name
+        string compoundName = String.Empty;   // default is an empty compound name
         try
         {
           List<Sample> samples = BatchAnalysisContext.GetActiveBatch().GetSamples();
@@ -106,15 +106,15 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
             }
             compoundName = sb.ToString();
           }
-          compoundIdsString = String.Format(CultureInfo.CurrentUICulture, ActionStrings.CmdCalibrate, compoundName );
+          actionString = String.Format(CultureInfo.CurrentUICulture, ActionStrings.CmdCalibrate, compoundName );
         }
         catch (Exception)
         {
-          compoundIdsString = ActionStrings.CmdCalibrateUnknown;
+          actionString = ActionStrings.CmdCalibrateUnknown;
         }
 
       }
-      return compoundIdsString;
+      return actionString;
     }
   }
 }

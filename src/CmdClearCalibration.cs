@@ -95,14 +95,14 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
     /// </summary>
     public override string GetActionString()
     {
-      string compoundIdsString = null;
+      string actionString = null;
       if (compoundIds == null)
-        compoundIdsString = ActionStrings.CmdClearCalibration;
+        actionString = ActionStrings.CmdClearCalibration;
       else
       {
         StringBuilder sb;
         string delimiter;
-        string compoundName = String.Empty;   // default is an emtpy compound name
+        string compoundName = String.Empty;   // default is an empty compound name
         try
         {
           List<Sample> samples = BatchAnalysisContext.GetActiveBatch().GetSamples();
@@ -119,15 +119,15 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
             }
             compoundName = sb.ToString();
           }
-          compoundIdsString = String.Format(CultureInfo.CurrentUICulture, ActionStrings.CmdClearCompoundCalibration, compoundName );
+          actionString = String.Format(CultureInfo.CurrentUICulture, ActionStrings.CmdClearCompoundCalibration, compoundName );
         }
         catch (Exception)
         {
-          compoundIdsString = ActionStrings.CmdClearCalibrationUnknown;
+          actionString = ActionStrings.CmdClearCalibrationUnknown;
         }
 
       }
-      return compoundIdsString;
+      return actionString;
     }
   }
 }

@@ -73,8 +73,8 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
 
         // A method is imported and applied to the new samples only when the batch holds a method
         // sample.
-        QuantitationDataSet.BatchRow methodSampleFound = batchDataSet.GetMethodSample(batchId);
-        if (methodSampleFound != null)
+        QuantitationDataSet.BatchRow methodSample = batchDataSet.GetMethodSample(batchId);
+        if (methodSample != null)
         {
           MethodSetupSession.StartMethodSetup(Context, true);
           MethodSetupSession.GetInstance(Context).ImportMethodFromBatchFile(batchFile.DataPath, batchFile.FileName);
